@@ -97,9 +97,9 @@ namespace Jalvanor.BinaryTool
                     chunklist[0] = new cSegment();
                     chunklist[0].address = address;
                     chunklist[0].data = new byte[size];
-                    // The first chunk copies a full size bytes. Data shorter than size makes
-                    // Array.Copy throw, and empty data fails on chunklist[0].
-                    Array.Copy(this.data, 0, chunklist[0].data, 0, size);
+                    // The first chunk copies at most size bytes, like the later ones, so a
+                    // shorter segment is padded with zeros. Empty data fails on chunklist[0].
+                    Array.Copy(this.data, 0, chunklist[0].data, 0, Math.Min(this.data.Length, size));
                     index = size;
                 }
                 for (int i = 1; i < numberOfChunks; i++)
@@ -454,7 +454,7 @@ namespace Jalvanor.BinaryTool
                 byte[] tmpData = lSegments[indexExtendSegFront].data;
                 Array.Resize(ref lSegments[indexExtendSegFront].data, lSegments[indexExtendSegFront].data.Length + data.Length);
                 Array.Copy(data, 0, lSegments[indexExtendSegFront].data, 0, data.Length);
-                Array.Copy(tmpData, 0, lSegments[indexExtendSegFront].data, tmplength, tmpData.Length);
+                Array.Copy(tmpData, 0, lSegments[indexExtendSegFront].data, data.Length, tmpData.Length);
                 lSegments[indexExtendSegFront].address = addr;
             }
             else if (indexExtendSegBack >= 0 && indexExtendSegFront >= 0)
@@ -583,8 +583,8 @@ namespace Jalvanor.BinaryTool
                 {
                     return true;
                 }
-                // check back boder
-                if ((addr + size) > segment.address && (addr + size) < (segment.address + segment.data.Length))
+                // check back border: the block ends after the segment's start and starts before its end
+                if ((addr + size) > segment.address && addr < (segment.address + segment.data.Length))
                 {
                     return true;
                 }
@@ -677,8 +677,7 @@ namespace Jalvanor.BinaryTool
             {
                 // The address has at least four hex digits and more for higher addresses.
                 outString += "@" + segment.address.ToString("X4") + "\n";
-                // Lines are 16 bytes, and a short last line is padded with zeros by chunks. A
-                // segment under 16 bytes throws.
+                // Lines are 16 bytes, and a short last line is padded with zeros by chunks.
                 foreach (cSegment actLine in segment.chunks(16))
                 {
                     foreach (byte actByte in actLine.data)
