@@ -47,7 +47,6 @@ namespace RadMan2Updater
             // textBoxInfo
             // 
             this.textBoxInfo.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.textBoxInfo.Font = new System.Drawing.Font("Courier New", 9F);
             this.textBoxInfo.Location = new System.Drawing.Point(0, 30);
             this.textBoxInfo.Multiline = true;
             this.textBoxInfo.Name = "textBoxInfo";
