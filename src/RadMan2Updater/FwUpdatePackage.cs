@@ -96,8 +96,9 @@ namespace RadMan2Updater
             }
 
             // Must run before the extract steps, because it sets the entry names they look up and
-            // the checksum used at the end.
-            ExtractMetaData();
+            // the checksum used at the end. Metadata that cannot be read stops construction.
+            if (ExtractMetaData() == false)
+                return;
             // An empty file name in the metadata skips that entry, and its stream stays null when
             // passed to the check. A named entry that cannot be read stops construction.
             if ((m_strReadmeFilename != string.Empty) && (ExtractReadme() == false))

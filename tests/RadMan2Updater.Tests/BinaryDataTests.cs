@@ -41,6 +41,13 @@ namespace RadMan2Updater.Tests
             Assert.Throws<Exception>(() => firmware.getAddress(0x101E, 4));
 
             Assert.Equal("ABC", new BinaryData(Stream(TestPackage.Updater1)).getAddressAsString(0x200));
+
+            // A stream over a byte array reads the same.
+            Assert.Equal(firmware.info(), new BinaryData(new MemoryStream(Encoding.ASCII.GetBytes(TestPackage.Firmware))).info());
+
+            BinaryData none = null;
+            BinaryData.cSegment noSegment = null;
+            Assert.True(none == null && none != firmware && noSegment == null);
         }
 
         [Fact]
@@ -60,6 +67,11 @@ namespace RadMan2Updater.Tests
 
             Assert.Equal(1, data.numberOfSegments);
             Assert.Equal(new byte[] { 0xFF, 1, 2, 3 }, data.getAddress(0, 4));
+
+            // A stream with spare capacity gives only the bytes written.
+            MemoryStream grown = new MemoryStream();
+            grown.Write(new byte[] { 0xFF, 1, 2, 3 }, 0, 4);
+            Assert.Equal((uint)4, new BinaryData(grown).maximumAddress);
         }
 
         [Fact]

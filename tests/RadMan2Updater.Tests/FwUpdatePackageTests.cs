@@ -52,6 +52,9 @@ namespace RadMan2Updater.Tests
             Assert.False(new FwUpdatePackage(notZip).Valid);
 
             Assert.False(new FwUpdatePackage(TestPackage.Write(firmwareFilename: "missing.s19")).Valid);
+
+            // Metadata that fails to parse makes the package invalid, even with a matching checksum.
+            Assert.False(new FwUpdatePackage(TestPackage.Write(minVersion: "")).Valid);
         }
     }
 }

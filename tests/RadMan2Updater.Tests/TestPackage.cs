@@ -34,7 +34,7 @@ namespace RadMan2Updater.Tests
         // The same without the readme.
         public const string ChecksumNoReadme = "9f01e0887b1e4207fe43e7d997bae460713bc7cff65d38218ffed25eaa42bfc7";
 
-        public static string Write(string fileName = FileName, string checksum = Checksum, string readmeFilename = "Readme.txt", string firmwareFilename = "fw.s19", string firmware = Firmware)
+        public static string Write(string fileName = FileName, string checksum = Checksum, string readmeFilename = "Readme.txt", string firmwareFilename = "fw.s19", string firmware = Firmware, string minVersion = "2.3")
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -44,7 +44,7 @@ namespace RadMan2Updater.Tests
                 "<Readme Filename=\"" + readmeFilename + "\"/>" +
                 "<Firmware_Updater Filename1=\"upd1.s19\" Filename2=\"upd2.bin\" Version=\"1.2.3\"/>" +
                 "<Firmware Filename=\"" + firmwareFilename + "\"/>" +
-                "<NBM_TS MinVersion=\"2.3\"/></Update>";
+                "<NBM_TS MinVersion=\"" + minVersion + "\"/></Update>";
 
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(path)))
             {

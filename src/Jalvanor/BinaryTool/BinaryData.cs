@@ -37,10 +37,12 @@ namespace Jalvanor.BinaryTool
                 return true;
             }
             /// <summary>
-            /// Calls x.Equals, so x must not be null. The right-hand side may be null.
+            /// Two nulls are equal, and a null is not equal to a segment.
             /// </summary>
             public static bool operator ==(cSegment x, cSegment y)
             {
+                if ((object)x == null)
+                    return (object)y == null;
                 return x.Equals(y);
             }
             public string info()
@@ -193,6 +195,8 @@ namespace Jalvanor.BinaryTool
         /// <returns></returns>
         public static bool operator ==(BinaryData x, BinaryData y)
         {
+            if ((object)x == null)
+                return (object)y == null;
             return x.Equals(y);
         }
         /// <summary>
@@ -221,9 +225,9 @@ namespace Jalvanor.BinaryTool
         private string[] ReadAllLines(MemoryStream filestream)
         {
             char[] seperator = { '\n' };
-            // GetBuffer returns the whole underlying array, which can be longer than Length.
+            // ToArray returns only the Length bytes written, whatever the buffer's capacity.
             // Encoding.Default is the system ANSI code page.
-            string filecontent = System.Text.Encoding.Default.GetString(filestream.GetBuffer());
+            string filecontent = System.Text.Encoding.Default.GetString(filestream.ToArray());
 
             // Splits on '\n' only, so lines may keep a trailing '\r'. unpack_srec ignores text
             // after the checksum, so S-record parsing still works.
@@ -485,9 +489,8 @@ namespace Jalvanor.BinaryTool
         /// <param name="offset">load address of the file</param>
         public void AddBinary(MemoryStream filestream, uint offset = 0)
         {
-            // The segment length is the buffer's length, which can exceed the bytes written to the
-            // stream.
-            AddSegment(offset, filestream.GetBuffer());
+            // The segment holds the stream's Length bytes, not its spare capacity.
+            AddSegment(offset, filestream.ToArray());
         }
         /// <summary>
         /// Adds some binary data to the list of data
