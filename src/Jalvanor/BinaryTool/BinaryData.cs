@@ -112,7 +112,7 @@ namespace Jalvanor.BinaryTool
                     // The last chunk copies only the bytes that remain, but its array is still
                     // size long. With 40 bytes, the third chunk holds 8 data bytes followed by 8
                     // zeros.
-                    Array.Copy(this.data, (long)index, chunklist[i].data, (long)0, (long)((this.data.Length - index) < size ? (this.data.Length - index) : size));
+                    Array.Copy(this.data, index, chunklist[i].data, 0, (this.data.Length - index) < size ? (this.data.Length - index) : size);
                     index += size;
                 }
                 return chunklist;
@@ -454,7 +454,6 @@ namespace Jalvanor.BinaryTool
             else if (indexExtendSegFront >= 0 && indexExtendSegBack < 0)
             {
                 // extend lower area
-                int tmplength = lSegments[indexExtendSegFront].data.Length;
                 byte[] tmpData = lSegments[indexExtendSegFront].data;
                 Array.Resize(ref lSegments[indexExtendSegFront].data, lSegments[indexExtendSegFront].data.Length + data.Length);
                 Array.Copy(data, 0, lSegments[indexExtendSegFront].data, 0, data.Length);
@@ -652,7 +651,7 @@ namespace Jalvanor.BinaryTool
             {
                 throw new Exception("Adress not found in binary data");
             }
-            Array.Copy(lSegments[sideIndex].data, (long)(addr - lSegments[sideIndex].address), data, 0, (long)size);
+            Array.Copy(lSegments[sideIndex].data, addr - lSegments[sideIndex].address, data, 0, size);
             return data;
         }
         /// <summary>
@@ -665,7 +664,7 @@ namespace Jalvanor.BinaryTool
             outString += @"Header: " + header + "\n";
             foreach (cSegment segment in lSegments)
             {
-                outString += @segment.info() + "\n";
+                outString += segment.info() + "\n";
             }
             return outString;
         }
