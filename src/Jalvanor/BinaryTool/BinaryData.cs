@@ -646,12 +646,12 @@ namespace Jalvanor.BinaryTool
             byte[] data = new byte[size];
             // Adjacent blocks are merged on add, so a contiguous range is found only if it lies
             // within one segment.
-            int sideIndex = indexSegment(addr, size);
-            if (sideIndex < 0)
+            int segmentIndex = indexSegment(addr, size);
+            if (segmentIndex < 0)
             {
                 throw new Exception("Adress not found in binary data");
             }
-            Array.Copy(lSegments[sideIndex].data, addr - lSegments[sideIndex].address, data, 0, size);
+            Array.Copy(lSegments[segmentIndex].data, addr - lSegments[segmentIndex].address, data, 0, size);
             return data;
         }
         /// <summary>
